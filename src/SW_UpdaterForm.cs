@@ -1301,7 +1301,7 @@ namespace SW_Updater
 			load_language(selected_language);
 			OwnDocsDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
 			// HomeDir is the parent of the Documents folder, where the manual is looked up.
-			HomeDir = OwnDocsDir.Substring(0, OwnDocsDir.LastIndexOf('\\'));
+			HomeDir = OwnDocsDir.Substring(0, OwnDocsDir.LastIndexOf(Path.DirectorySeparatorChar));
 			baudrate_CB.SelectedIndex = 0;
 			// The buffers are allocated here, before the FillFlash call below and before the port
 			// is opened.

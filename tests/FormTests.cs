@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using SW_Updater;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SW_Updater.Tests
+{
+	/// <summary>
+	/// Drives the real form: settings go under the program's key, the form is shown so that its own
+	/// Load runs, and controls are found by the names InitializeComponent gives them.
+	/// </summary>
+	public class FormTests : IDisposable
+	{
+		const string KeyName = "Software\\EVDAVAN\\SW_Updater";
+		protected readonly string Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		protected SW_UpdaterForm Form;
+
+		public FormTests()
+		{
+			Directory.CreateDirectory(Dir);
+			Directory.SetCurrentDirectory(Dir);
+			Registry.CurrentUser.DeleteSubKeyTree(KeyName, false);
+			Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
+		}
+
+		public virtual void Dispose()
+		{
+			if (Form != null)
+				Form.Dispose();
+			Directory.Delete(Dir, true);
+		}
+
+		protected static void Save(string name, object value)
+		{
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyName))
+				key.SetValue(name, value);
+		}
+
+		protected static object Saved(string name)
+		{
+			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(KeyName))
+				return key.GetValue(name);
+		}
+
+		/// <summary>An Intel HEX data record (type 00) at the address, with its checksum.</summary>
+		protected static string Record(int address, byte[] data)
+		{
+			byte[] head = { (byte)data.Length, (byte)(address >> 8), (byte)address, 0 };
+			int sum = head.Concat(data).Sum(b => b);
+			return ":" + BitConverter.ToString(head.Concat(data).ToArray()).Replace("-", "") + ((byte)-sum).ToString("X2");
+		}
+
+		protected string HexFile(string name, params string[] lines)
+		{
+			string path = Path.Combine(Dir, name);
+			File.WriteAllLines(path, lines.Concat(new[] { ":00000001FF" }));
+			return path;
+		}
+
+		protected SW_UpdaterForm Start()
+		{
+			Form = new SW_UpdaterForm();
+			Form.Show();
+			Application.DoEvents();
+			return Form;
+		}
+
+		protected T Find<T>(string name) where T : Control
+		{
+			return (T)Form.Controls.Find(name, true).Single();
+		}
+
+		protected ToolStripMenuItem Menu(string name)
+		{
+			return Find<MenuStrip>("menuStrip1").Items.Cast<ToolStripMenuItem>()
+				.SelectMany(top => new[] { top }.Concat(top.DropDownItems.Cast<ToolStripMenuItem>()))
+				.Single(item => item.Name == name);
+		}
+
+		protected string LastMessage()
+		{
+			ListBox messages = Find<ListBox>("messages_LB");
+			return messages.Items.Count == 0 ? "" : messages.Items[messages.Items.Count - 1].ToString();
+		}
+
+		[Fact]
+		public void StartsInTheLocaleLanguageAndLoadsTheSavedFlashFile()
+		{
+			Environment.SetEnvironmentVariable("LANG", "de_DE.UTF-8");
+			Save("FlashFileName", HexFile("app.hex", Record(0x0000, new byte[16]), Record(0x0010, new byte[4])));
+
+			Start();
+
+			Assert.Equal("Sprache", Menu("languageToolStripMenuItem").Text);
+			Assert.Equal("Meldungen", Find<GroupBox>("messages_GB").Text);
+			Assert.Equal("Flash Hex Datei ok 20 Bytes", LastMessage());
+			Assert.Equal("Bereit -> warte ...", Find<TextBox>("status_T").Text);
+		}
+
+		[Fact]
+		public void AFlashFileWithAWrongChecksumIsRefusedAtStart()
+		{
+			string bad = Record(0x0010, new byte[] { 1, 2, 3 });
+			Save("FlashFileName", HexFile("bad.hex", Record(0x0000, new byte[16]), bad.Substring(0, bad.Length - 2) + "00"));
+
+			Start();
+
+			Assert.Equal("Error in Flash Hex file line 1", LastMessage());
+			Assert.Equal("No Flash file...  Open file first!", Find<TextBox>("status_T").Text);
+			Assert.Equal("", Find<TextBox>("sw_version_T").Text);
+		}
+
+		[Fact]
+		public void TheLanguageMenuSwitchesTheCaptionsBothWays()
+		{
+			Environment.SetEnvironmentVariable("LANG", "de_DE.UTF-8");
+			Start();
+
+			Menu("englishToolStripMenuItem").PerformClick();
+			Assert.Equal("Language", Menu("languageToolStripMenuItem").Text);
+			Assert.Equal("Select COM port", Find<Label>("COM_port_select_L").Text);
+
+			Menu("germanToolStripMenuItem").PerformClick();
+			Assert.Equal("Sprache", Menu("languageToolStripMenuItem").Text);
+			Assert.Equal("COM Port wählen", Find<Label>("COM_port_select_L").Text);
+		}
+
+		[Fact]
+		public void HelpInfoOpensTheAboutBoxWithThePortsName()
+		{
+			Save("CommPort", 3);
+			Start();
+
+			Menu("infoToolStripMenuItem").PerformClick();
+			Application.DoEvents();
+
+			AboutForm about = Application.OpenForms.OfType<AboutForm>().Single();
+			Assert.Contains(about.Controls.Cast<Control>(), c => c.Text.StartsWith("COM3"));
+			about.Close();
+		}
+	}
+}
