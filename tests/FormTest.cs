@@ -14,13 +14,13 @@ namespace SW_Updater.Tests
 	/// Drives the real form: settings go under the program's key, the form is shown so that its own
 	/// Load runs, and controls are found by the names InitializeComponent gives them.
 	/// </summary>
-	public class FormTests : IDisposable
+	public abstract class FormTest : IDisposable
 	{
 		const string KeyName = "Software\\EVDAVAN\\SW_Updater";
 		protected readonly string Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		protected SW_UpdaterForm Form;
 
-		public FormTests()
+		protected FormTest()
 		{
 			Directory.CreateDirectory(Dir);
 			Directory.SetCurrentDirectory(Dir);
@@ -86,62 +86,6 @@ namespace SW_Updater.Tests
 		{
 			ListBox messages = Find<ListBox>("messages_LB");
 			return messages.Items.Count == 0 ? "" : messages.Items[messages.Items.Count - 1].ToString();
-		}
-
-		[Fact]
-		public void StartsInTheLocaleLanguageAndLoadsTheSavedFlashFile()
-		{
-			Environment.SetEnvironmentVariable("LANG", "de_DE.UTF-8");
-			Save("FlashFileName", HexFile("app.hex", Record(0x0000, new byte[16]), Record(0x0010, new byte[4])));
-
-			Start();
-
-			Assert.Equal("Sprache", Menu("languageToolStripMenuItem").Text);
-			Assert.Equal("Meldungen", Find<GroupBox>("messages_GB").Text);
-			Assert.Equal("Flash Hex Datei ok 20 Bytes", LastMessage());
-			Assert.Equal("Bereit -> warte ...", Find<TextBox>("status_T").Text);
-		}
-
-		[Fact]
-		public void AFlashFileWithAWrongChecksumIsRefusedAtStart()
-		{
-			string bad = Record(0x0010, new byte[] { 1, 2, 3 });
-			Save("FlashFileName", HexFile("bad.hex", Record(0x0000, new byte[16]), bad.Substring(0, bad.Length - 2) + "00"));
-
-			Start();
-
-			Assert.Equal("Error in Flash Hex file line 1", LastMessage());
-			Assert.Equal("No Flash file...  Open file first!", Find<TextBox>("status_T").Text);
-			Assert.Equal("", Find<TextBox>("sw_version_T").Text);
-		}
-
-		[Fact]
-		public void TheLanguageMenuSwitchesTheCaptionsBothWays()
-		{
-			Environment.SetEnvironmentVariable("LANG", "de_DE.UTF-8");
-			Start();
-
-			Menu("englishToolStripMenuItem").PerformClick();
-			Assert.Equal("Language", Menu("languageToolStripMenuItem").Text);
-			Assert.Equal("Select COM port", Find<Label>("COM_port_select_L").Text);
-
-			Menu("germanToolStripMenuItem").PerformClick();
-			Assert.Equal("Sprache", Menu("languageToolStripMenuItem").Text);
-			Assert.Equal("COM Port wählen", Find<Label>("COM_port_select_L").Text);
-		}
-
-		[Fact]
-		public void HelpInfoOpensTheAboutBoxWithThePortsName()
-		{
-			Save("CommPort", 3);
-			Start();
-
-			Menu("infoToolStripMenuItem").PerformClick();
-			Application.DoEvents();
-
-			AboutForm about = Application.OpenForms.OfType<AboutForm>().Single();
-			Assert.Contains(about.Controls.Cast<Control>(), c => c.Text.StartsWith("COM3"));
-			about.Close();
 		}
 	}
 }
