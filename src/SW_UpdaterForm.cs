@@ -13,6 +13,7 @@ namespace SW_Updater
 		private System.Windows.Forms.GroupBox sw_version_GB;
 		private System.Windows.Forms.TextBox sw_version_T;
 		private System.Windows.Forms.Button version_select_B;
+		private System.Windows.Forms.Button eeprom_select_B;
 		private System.Windows.Forms.GroupBox lockbits_GB;
 		private System.Windows.Forms.CheckBox BLB12;
 		private System.Windows.Forms.CheckBox BLB11;
@@ -191,6 +192,7 @@ namespace SW_Updater
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SW_UpdaterForm));
 			this.sw_version_GB = new System.Windows.Forms.GroupBox();
 			this.version_select_B = new System.Windows.Forms.Button();
+			this.eeprom_select_B = new System.Windows.Forms.Button();
 			this.sw_version_T = new System.Windows.Forms.TextBox();
 			this.lockbits_GB = new System.Windows.Forms.GroupBox();
 			this.lockbits_L = new System.Windows.Forms.Label();
@@ -248,6 +250,7 @@ namespace SW_Updater
 			// 
 			// sw_version_GB
 			// 
+			this.sw_version_GB.Controls.Add(this.eeprom_select_B);
 			this.sw_version_GB.Controls.Add(this.version_select_B);
 			this.sw_version_GB.Controls.Add(this.sw_version_T);
 			resources.ApplyResources(this.sw_version_GB, "sw_version_GB");
@@ -261,6 +264,12 @@ namespace SW_Updater
 			this.version_select_B.Name = "version_select_B";
 			this.version_select_B.UseVisualStyleBackColor = false;
 			this.version_select_B.Click += new System.EventHandler(this.FlashOpen_Click);
+			// 
+			// eeprom_select_B
+			// 
+			resources.ApplyResources(this.eeprom_select_B, "eeprom_select_B");
+			this.eeprom_select_B.Name = "eeprom_select_B";
+			this.eeprom_select_B.Click += new System.EventHandler(this.EEpromOpen_Click);
 			// 
 			// sw_version_T
 			// 
@@ -1235,6 +1244,15 @@ namespace SW_Updater
 			if (OpenFileDialog.ShowDialog(this) == DialogResult.OK)
 			{
 				string filename = OpenFileDialog.FileName.ToString();
+				EEpromFileNameHex = filename;
+				SendMessage(eepromFile_selected[selected_language]);
+				SetStatusText(ready_waiting[selected_language]);
+				RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\EVDAVAN\\SW_Updater", true);
+				if (key == null)
+				{
+					key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
+				}
+				key.SetValue("EEpromFileName", filename);
 			}
 		}
 		
