@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using SW_Updater;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,6 +24,7 @@ namespace SW_Updater.Tests
 			Directory.CreateDirectory(Dir);
 			Directory.SetCurrentDirectory(Dir);
 			Registry.CurrentUser.DeleteSubKeyTree(KeyName, false);
+			Environment.SetEnvironmentVariable("LC_ALL", null);
 			Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
 		}
 
