@@ -102,8 +102,13 @@ namespace System.IO.Ports
 		{
 			if (!IsOpen)
 				throw new InvalidOperationException("The port is closed.");
-			output.Write(buffer, offset, count);
-			output.Flush();
+			// The UI thread and the reading thread both write; one at a time, so that neither flushes
+			// the other's bytes from the stream's buffer twice.
+			lock (output)
+			{
+				output.Write(buffer, offset, count);
+				output.Flush();
+			}
 		}
 
 		/// <summary>

@@ -27,7 +27,7 @@ namespace SW_Updater.Tests
 
 		void StartTarget(params string[] options)
 		{
-			string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "target.py");
+			string script = Path.Combine(Path.GetDirectoryName(typeof(SessionTests).Assembly.Location), "target.py");
 			ProcessStartInfo info = new ProcessStartInfo("python3", "\"" + script + "\" --port COM3 " + string.Join(" ", options));
 			info.WorkingDirectory = Dir;
 			info.UseShellExecute = false;
@@ -50,7 +50,9 @@ namespace SW_Updater.Tests
 			Stopwatch clock = Stopwatch.StartNew();
 			while (!done())
 			{
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out; the target printed: " + string.Join(" | ", printed));
+				if (clock.Elapsed > TimeSpan.FromSeconds(20))
+					lock (printed)
+						Assert.Fail("timed out; the target printed: " + string.Join(" | ", printed));
 				Application.DoEvents();
 				Thread.Sleep(5);
 			}
