@@ -683,6 +683,7 @@ namespace SW_Updater
 			try
 			{
 				Comm1.Open();
+				COM_open_close_B.Text = COM_close[selected_language];
 				if (DTR.Checked)
 					Comm1.DtrEnable = true;
 				else
@@ -695,6 +696,7 @@ namespace SW_Updater
 			}
 			catch
 			{
+				COM_open_close_B.Text = COM_open[selected_language];
 				return false;
 			}
 		}
@@ -823,7 +825,7 @@ namespace SW_Updater
 				FlashMin = 0xFFFF;
 				FlashMax = 0;
 				offset = 0;
-				for (tmpidx = 0; tmpidx < 128 * 1024; tmpidx++)
+				for (tmpidx = 0; tmpidx < Flash.Length; tmpidx++)
 					Flash[tmpidx] = 255;
 
 				while ((str = Reader.ReadLine()) != null)
@@ -838,6 +840,7 @@ namespace SW_Updater
 						// lineno counts accepted lines from 0, so this reports the zero-based
 						// index of the failing line.
 						SendMessage(error_flashHexFile[selected_language] + lineno.ToString());
+						Reader.Close();
 						return false;
 					}
 
@@ -1039,6 +1042,7 @@ namespace SW_Updater
 					if (line[j++] != ':')			// no ':'
 					{
 						SendMessage(error_eepromHexFile[selected_language] + lineno.ToString());
+						Reader.Close();
 						return false;
 					}
 
@@ -1164,7 +1168,7 @@ namespace SW_Updater
 					SetStatusText(success_finished[selected_language]);
 				else
 					SetStatusText(success_wRetry_finished[selected_language]);
-				progress_BAR.Value = 0;
+				SetProgressBar(1, 0);
 				BytePtr = 0;
 			}
 			else
@@ -1234,6 +1238,7 @@ namespace SW_Updater
 					key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 				}
 				key.SetValue("FlashFileName", filename);
+				key.Close();
 			}
 		}
 
@@ -1253,6 +1258,7 @@ namespace SW_Updater
 					key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 				}
 				key.SetValue("EEpromFileName", filename);
+				key.Close();
 			}
 		}
 		
@@ -1272,6 +1278,7 @@ namespace SW_Updater
 					key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 				}
 				key.SetValue("CommPort", COM_port_CB.SelectedIndex);
+				key.Close();
 			}
 			else
 			{
@@ -1293,6 +1300,7 @@ namespace SW_Updater
 					key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 				}
 				key.SetValue("CommSpeed", baudrate_CB.SelectedIndex);
+				key.Close();
 			}
 			else
 				COM_port_CB.SelectedIndex = 0;
@@ -1466,6 +1474,8 @@ namespace SW_Updater
 			catch
 			{
 			}
+			if (key != null)
+				key.Close();
 
 			try
 			{
@@ -1504,6 +1514,7 @@ namespace SW_Updater
 				key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 			}
 			key.SetValue("CommDTR", DTR.Checked);
+			key.Close();
 		}
 
 		private void RTS_CheckedChanged(object sender, System.EventArgs e)
@@ -1521,6 +1532,7 @@ namespace SW_Updater
 				key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 			}
 			key.SetValue("CommRTS", RTS.Checked);
+			key.Close();
 		}
 
 		private void BLB12_CheckedChanged(object sender, System.EventArgs e)
@@ -1531,6 +1543,7 @@ namespace SW_Updater
 				key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 			}
 			key.SetValue("BLB12", BLB12.Checked);
+			key.Close();
 		}
 
 		private void BLB11_CheckedChanged(object sender, System.EventArgs e)
@@ -1541,6 +1554,7 @@ namespace SW_Updater
 				key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 			}
 			key.SetValue("BLB11", BLB11.Checked);
+			key.Close();
 		}
 
 		private void BLB02_CheckedChanged(object sender, System.EventArgs e)
@@ -1551,6 +1565,7 @@ namespace SW_Updater
 				key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 			}
 			key.SetValue("BLB02", BLB02.Checked);
+			key.Close();
 		}
 
 		private void BLB01_CheckedChanged(object sender, System.EventArgs e)
@@ -1561,6 +1576,7 @@ namespace SW_Updater
 				key = Registry.CurrentUser.CreateSubKey("Software\\EVDAVAN\\SW_Updater");
 			}
 			key.SetValue("BLB01", BLB01.Checked);
+			key.Close();
 		}
 
 		/// <summary>
@@ -1915,8 +1931,8 @@ namespace SW_Updater
 		}
 
 		/// <summary>
-		/// The open or close choice is read from the button caption, and load_language also writes
-		/// that caption. If Open fails, the caption stays as it was.
+		/// The open or close choice is read from the button caption, and load_language and CommSetup
+		/// also write that caption. If Open fails, the caption stays as it was.
 		/// </summary>
 		private void PortOpenClose_Click(object sender, System.EventArgs e)
 		{
@@ -1967,7 +1983,7 @@ namespace SW_Updater
 			status_GB.Text = status[selected_language];
 			progress_GB.Text = progress[selected_language];
 			version_select_B.Text = version_select[selected_language];
-			COM_open_close_B.Text = COM_close[selected_language];
+			COM_open_close_B.Text = Comm1.IsOpen ? COM_close[selected_language] : COM_open[selected_language];
 			COM_port_select_L.Text = COM_select[selected_language];
 			baudrate_select_L.Text = baudrate[selected_language];
 		}

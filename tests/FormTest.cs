@@ -26,6 +26,8 @@ namespace SW_Updater.Tests
 			Registry.CurrentUser.DeleteSubKeyTree(KeyName, false);
 			Environment.SetEnvironmentVariable("LC_ALL", null);
 			Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
+			// A control touched from the serial port's thread throws, as under a debugger on Windows.
+			Control.CheckForIllegalCrossThreadCalls = true;
 		}
 
 		public virtual void Dispose()

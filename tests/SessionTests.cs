@@ -32,6 +32,7 @@ namespace SW_Updater.Tests
 			info.WorkingDirectory = Dir;
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
 			target = Process.Start(info);
 			target.OutputDataReceived += (sender, e) => { lock (printed) if (e.Data != null) printed.Add(e.Data); };
 			target.BeginOutputReadLine();
@@ -104,6 +105,20 @@ namespace SW_Updater.Tests
 			Assert.Equal("Completed successfully, waiting for next target", statuses.Last());
 			Assert.Equal("Mega 32", Find<Label>("Device").Text);
 			Assert.Equal("128 Bytes", Find<Label>("PageSize").Text);
+		}
+
+		[Fact]
+		public void GapsAbove128kAreSentAs0xFF()
+		{
+			Save("FlashFileName", HexFile("app.hex", Record(0x0000, new byte[] { 1 }), ":020000040002F8", Record(0x0100, new byte[] { 2 })));
+			StartTarget("--identity", "EVdq2");
+			Start();
+
+			Reset();
+
+			byte[] flash = Image(new byte[] { 1 }, 256 * 1024);
+			flash[0x20100] = 2;
+			Assert.Equal(flash, Received("flash.bin"));
 		}
 
 		[Fact]
