@@ -1844,52 +1844,52 @@ namespace SW_Updater
 				if (ch == 'g')
 				{
 					SetLabelText("1k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)1024.0 * 1.0);
+					FlashSizeInt = 1024;
 				}
 				if (ch == 'h')
 				{
 					SetLabelText("2k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)2048.0 * 1.0);
+					FlashSizeInt = 2048;
 				}
 				if (ch == 'i')
 				{
 					SetLabelText("4k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)4096.0 * 1.0);
+					FlashSizeInt = 4096;
 				}
 				if (ch == 'l')
 				{
 					SetLabelText("8k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)8192.0 * 1.0);
+					FlashSizeInt = 8192;
 				}
 				if (ch == 'm')
 				{
 					SetLabelText("16k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)16384.0 * 1.0);
+					FlashSizeInt = 16384;
 				}
 				if (ch == 'n')
 				{
 					SetLabelText("32k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)32768.0 * 1.0);
+					FlashSizeInt = 32768;
 				}
 				if (ch == 'o')
 				{
 					SetLabelText("64k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)65536.0 * 1.0);
+					FlashSizeInt = 65536;
 				}
 				if (ch == 'p')
 				{
 					SetLabelText("128k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)131072.0 * 1.0);
+					FlashSizeInt = 131072;
 				}
 				if (ch == 'q')
 				{
 					SetLabelText("256k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)262144.0 * 1.0);
+					FlashSizeInt = 262144;
 				}
 				if (ch == 'r')
 				{
 					SetLabelText("40k Bytes", FlashSize);
-					FlashSizeInt = (int)((double)40960.0 * 1.0);
+					FlashSizeInt = 40960;
 				}
 
 				if (ch == '.')
