@@ -708,11 +708,11 @@ namespace SW_Updater
 		byte ASCIItoHEX(char ch)
 		{
 			if ((ch >= '0') && (ch <= '9'))
-				return (byte)((byte)ch - (byte)'0');
+				return (byte)(ch - '0');
 			if ((ch >= 'A') && (ch <= 'F'))
-				return (byte)((byte)ch - (byte)'A' + 10);
+				return (byte)(ch - 'A' + 10);
 			if ((ch >= 'a') && (ch <= 'f'))
-				return (byte)((byte)ch - (byte)'a' + 10);
+				return (byte)(ch - 'a' + 10);
 			return 0;
 		}
 
@@ -1225,7 +1225,7 @@ namespace SW_Updater
 			OpenFileDialog.ReadOnlyChecked = true;
 			if (OpenFileDialog.ShowDialog(this) == DialogResult.OK)
 			{
-				string filename = OpenFileDialog.FileName.ToString();
+				string filename = OpenFileDialog.FileName;
 				FlashFileNameHex = filename;
 				sw_version_T.Text = filename;
 				SendMessage(flashFile_selected[selected_language]);
@@ -1248,7 +1248,7 @@ namespace SW_Updater
 			OpenFileDialog.ReadOnlyChecked = true;
 			if (OpenFileDialog.ShowDialog(this) == DialogResult.OK)
 			{
-				string filename = OpenFileDialog.FileName.ToString();
+				string filename = OpenFileDialog.FileName;
 				EEpromFileNameHex = filename;
 				SendMessage(eepromFile_selected[selected_language]);
 				SetStatusText(ready_waiting[selected_language]);
