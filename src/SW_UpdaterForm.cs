@@ -1026,7 +1026,7 @@ namespace SW_Updater
 				EEpromMin = 0xFFFF;
 				EEpromMax = 0;
 				offset = 0;
-				for (tmpidx = 0; tmpidx < 128 * 1024; tmpidx++)
+				for (tmpidx = 0; tmpidx < EEprom.Length; tmpidx++)
 				{
 					EEprom[tmpidx] = 0xFF;
 					EEpromUse[tmpidx] = false;
